@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using System.Threading;
+using Photon.Pun;
+using PhotonServer;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Plays the game in this process as the example host does, against a server stand-in started
+/// here on a free port. Other players are the example program, run as child processes.
+/// </summary>
+public static class Play
+{
+    static readonly Server server = new Server(0);
+
+    /// <summary>How many times faster than real time this process runs its frames.</summary>
+    public static float Speed = 1;
+
+    static Play()
+    {
+        Directory.SetCurrentDirectory(Folder());
+        Host.Build();
+    }
+
+    /// <summary>A new working folder (its own PlayerPrefs) whose settings point at this server.</summary>
+    static string Folder()
+    {
+        var folder = Directory.CreateTempSubdirectory("player").FullName;
+        var settings = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "PhotonServerSettings.json")));
+        settings["Port"] = server.Port;
+        File.WriteAllText(Path.Combine(folder, "PhotonServerSettings.json"), settings.ToJsonString());
+        return folder;
+    }
+
+    /// <summary>Scene 0 afresh, connected, with new PlayerPrefs.</summary>
+    public static void Start(float speed = 1)
+    {
+        Speed = speed;
+        PhotonNetwork.Disconnect();
+        Directory.SetCurrentDirectory(Folder());
+        Restart();
+    }
+
+    /// <summary>Scene 0 again, as the game loads it, keeping PlayerPrefs.</summary>
+    public static void Restart()
+    {
+        Engine.LoadScene(0);
+        Until(() => DBGameManager.instance.CurrentGameState == DBGameManager.EGameState.Connected);
+    }
+
+    public static void Do(params string[] commands)
+    {
+        foreach (var command in commands) Host.Enqueue(command);
+        do Tick(); while (!Host.Idle);
+    }
+
+    /// <summary>Runs frames until the condition holds; fails after that many seconds of game time.</summary>
+    public static void Until(Func<bool> condition, float seconds = 5)
+    {
+        for (float end = Time.time + seconds; !condition(); Tick()) Assert.True(Time.time < end, "timed out");
+    }
+
+    static void Tick()
+    {
+        Host.Tick();
+        Thread.Sleep((int)(1000 * Engine.FrameTime / Speed));
+    }
+
+    public static GameObject[] Named(string name) => Engine.Scene.Where(g => g.name == name).ToArray();
+
+    /// <summary>Creates a room as Ann and returns its code.</summary>
+    public static string CreateRoom()
+    {
+        Do("type NameField Ann", "click CreateRoom");
+        Until(() => DBGameManager.instance.CurrentGameState == DBGameManager.EGameState.Lobby);
+        return PhotonNetwork.CurrentRoom.Name;
+    }
+
+    /// <summary>The example program run by a player, with commands on its standard input.</summary>
+    public class Player : IDisposable
+    {
+        readonly Process process;
+        readonly List<string> lines = new List<string>();
+
+        public Player(params string[] commands)
+        {
+            var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory.Replace("/tests/bin/", "/example/bin/"), "Example.dll"))
+            {
+                WorkingDirectory = Folder(),
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true
+            };
+            process = Process.Start(start);
+            process.OutputDataReceived += (sender, e) =>
+            {
+                lock (lines) lines.Add(e.Data ?? "");
+            };
+            process.BeginOutputReadLine();
+            Say(commands);
+        }
+
+        public void Say(params string[] commands)
+        {
+            foreach (var command in commands) process.StandardInput.WriteLine(command);
+        }
+
+        /// <summary>The next screen it shows, while this process goes on with its frames.</summary>
+        public string Show(float seconds = 20)
+        {
+            int from;
+            lock (lines) from = lines.Count;
+            Say("show");
+            int end = -1;
+            Until(() =>
+            {
+                lock (lines) end = lines.FindIndex(from, l => l == "");
+                return end >= 0;
+            }, seconds);
+            lock (lines) return string.Join("\n", lines.GetRange(from, end - from));
+        }
+
+        public bool HasQuit(int milliseconds) => process.WaitForExit(milliseconds);
+
+        public void Dispose()
+        {
+            if (!process.HasExited) Say("quit");
+            if (!process.WaitForExit(5000)) process.Kill();
+        }
+    }
+}
