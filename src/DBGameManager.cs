@@ -204,7 +204,7 @@ public class DBGameManager : MonoBehaviourPunCallbacks
                 if (r.Name.Equals(RoomName, System.StringComparison.OrdinalIgnoreCase))
                 {
                     RoomFound = true;
-                    PhotonNetwork.JoinRoom(RoomName);
+                    PhotonNetwork.JoinRoom(r.Name);
                 }
             }
         }

@@ -40,3 +40,58 @@ public class JobTests
         Assert.Equal("Ann", PlayerPrefs.GetString("LocalName"));
     }
 }
+
+public class MultiplayerTests
+{
+    [Fact]
+    public void Job03_JoinRandomShowsBothPlayersOnBoth()
+    {
+        using var bob = Play.Bob();
+        var screen = bob.Show();
+        Assert.Contains("PlayerNum: 2/10", screen);
+        Assert.Equal(2, screen.Split("PlayerCharacter(Clone)").Length - 1);
+        Assert.Contains("CoopText:", screen);
+        Assert.DoesNotContain("ButtonStart:", screen);
+        Assert.Contains("PlayerNum: 2/10", Host.Show());
+    }
+
+    [Fact]
+    public void Job04_JoinByCodeInAnyCaseAndWrongCodes()
+    {
+        Play.Start();
+        var code = Play.CreateRoom();
+        using var bob = new Play.Player("type RoomCode ZZZZZZZ", "click JoinExistingRoom");
+        Assert.Contains("RoomCode: Wrong Code", bob.Show());
+        bob.Say("type RoomCode", "click JoinExistingRoom");
+        Assert.Contains("RoomCode: Wrong Code", bob.Show());
+        bob.Say("type RoomCode " + code.ToLowerInvariant(), "click JoinExistingRoom", "wait 1");
+        Assert.Contains("PlayerNum: 2/10", bob.Show());
+        Assert.Contains("PlayerNum: 2/10", Host.Show());
+    }
+
+    [Fact]
+    public void Job05_F1TogglesTheTeamMarkerOnAll()
+    {
+        using var bob = Play.Bob();
+        Play.Do("key F1", "wait 0.5");
+        Assert.Contains("TeamMarker: X", Host.Show());
+        Assert.Contains("TeamMarker: X", bob.Show());
+        Play.Do("key F1", "wait 0.5");
+        Assert.Contains("TeamMarker: \n", Host.Show());
+        Assert.Contains("TeamMarker: \n", bob.Show());
+    }
+
+    [Fact]
+    public void Job13_APlayerLeavingSendsTheOthersBackToTheMenu()
+    {
+        using var bob = Play.Bob();
+        bob.Say("quit");
+        Play.Until(() => GameObject.Find("PanelError") != null);
+        Assert.False(PhotonNetwork.IsConnected);
+        float left = Time.time;
+        Play.Until(() => PhotonNetwork.IsConnected, 7);
+        Assert.True(Time.time - left > 5);
+        Assert.Contains("PanelError: A player left the game", Host.Show());
+        Assert.Equal(DBGameManager.EGameState.Connected, DBGameManager.instance.CurrentGameState);
+    }
+}

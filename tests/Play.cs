@@ -83,6 +83,16 @@ public static class Play
         return PhotonNetwork.CurrentRoom.Name;
     }
 
+    /// <summary>Ann creates a room here and Bob, a child process, joins it at random.</summary>
+    public static Player Bob()
+    {
+        Start();
+        CreateRoom();
+        var bob = new Player("type NameField Bob", "click JoinRandom");
+        Until(() => PhotonNetwork.CurrentRoom.PlayerCount == 2 && Named("PlayerCharacter(Clone)").Length == 2, 20);
+        return bob;
+    }
+
     /// <summary>The example program run by a player, with commands on its standard input.</summary>
     public class Player : IDisposable
     {
