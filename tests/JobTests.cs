@@ -95,3 +95,77 @@ public class MultiplayerTests
         Assert.Equal(DBGameManager.EGameState.Connected, DBGameManager.instance.CurrentGameState);
     }
 }
+
+public class MatchTests
+{
+    [Fact]
+    public void Job06_StartTheMatchInTeamMode()
+    {
+        using var bob = Play.Bob();
+        Play.Do("key F1", "key Space");
+        Assert.DoesNotContain("ButtonStart", Host.Show());
+        Play.Until(() => Play.State(DBGameManager.EGameState.MainGame), 12);
+        Assert.True(Time.time > 9);
+        Assert.True(Play.Playing("Enter"));
+        Assert.False(PhotonNetwork.CurrentRoom.IsOpen);
+        var starts = GameObject.Find("Level5PPl").GetComponent<DBLevelController>().startPositions;
+        Play.Do("wait 2");
+        foreach (var dwarf in Play.Named("PlayerCharacter(Clone)"))
+        {
+            var start = starts[dwarf.GetComponent<PhotonView>().ViewID / 1000 - 1].position;
+            Assert.True((dwarf.transform.position - start).magnitude < 0.1f);
+        }
+        var screen = bob.Show();
+        foreach (var fruit in new[] { "Apple", "Banana", "Cherry" })
+        {
+            Assert.Equal(3, Play.Count(screen, "[Emblem" + fruit + "]"));
+            Assert.Contains(fruit + "TotalCount: 3", screen);
+            Assert.Contains(fruit + "PlayerCount: 2", screen);
+        }
+        Assert.Equal(8, Play.Count(screen, "Crate(Clone)"));
+        Assert.Equal(3, Play.Count(screen, "RGBA(1.000, 0.000, 0.000, 1.000)"));
+        Assert.Equal(3, Play.Count(screen, "RGBA(0.000, 0.000, 1.000, 1.000)"));
+        Assert.Contains("AppleTotalCount: 3", Host.Show());
+    }
+
+    [Fact]
+    public void Job07_TheOthersSeeTheDwarfMoveAndItsAnimator()
+    {
+        using var bob = Play.Bob();
+        var bobs = Play.Named("PlayerCharacter(Clone)").Single(g => !g.GetComponent<PhotonView>().IsMine);
+        var anim = bobs.GetComponent<Animator>();
+        var start = bobs.transform.position;
+        bob.Say("key LeftShift+W 1");
+        Play.Until(() => anim.GetBool("Sprint") && anim.GetFloat("Speed") > 1 && anim.GetBool("Grounded"), 10);
+        Play.Until(() => (bobs.transform.position - start).magnitude > 2);
+    }
+
+    [Fact]
+    public void Movement_WalkSprintTurnJumpAndDoubleJump()
+    {
+        Play.Start(4);
+        Play.CreateRoom();
+        var dwarf = DBGameManager.instance.LocalCharacter.transform;
+        var from = dwarf.position;
+        Play.Do("key W 1", "wait 1");
+        float walk = dwarf.position.z - from.z;
+        from = dwarf.position;
+        Play.Do("key LeftShift+W 1", "wait 1");
+        Assert.True(walk > 1 && dwarf.position.z - from.z > 2 * walk);
+        Assert.True((DBCamera.instance.transform.position - dwarf.position - DBCamera.instance.GameViewOffset).magnitude < 0.01f);
+        from = dwarf.position;
+        Play.Do("key S 1", "wait 1");
+        Assert.True(dwarf.position.z < from.z - 1);
+        Play.Do("key D");
+        Assert.True(dwarf.forward.x > 0.1f);
+        Play.Do("key A");
+        Assert.True(dwarf.forward.z > 0.999f);
+        Play.Do("key Space", "wait 0.3");
+        Assert.True(dwarf.position.y > 1);
+        Assert.False(Play.Playing("Fart"));
+        Play.Do("key Space");
+        Assert.True(Play.Playing("Fart"));
+        Assert.Single(Play.Named("HitParticle(Clone)"));
+        Play.Until(() => DBGameManager.instance.LocalCharacter.grounded && dwarf.position.y < 0.01f);
+    }
+}

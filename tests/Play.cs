@@ -52,7 +52,7 @@ public static class Play
     public static void Restart()
     {
         Engine.LoadScene(0);
-        Until(() => DBGameManager.instance.CurrentGameState == DBGameManager.EGameState.Connected);
+        Until(() => State(DBGameManager.EGameState.Connected));
     }
 
     public static void Do(params string[] commands)
@@ -75,11 +75,18 @@ public static class Play
 
     public static GameObject[] Named(string name) => Engine.Scene.Where(g => g.name == name).ToArray();
 
+    public static int Count(string screen, string part) => screen.Split(part).Length - 1;
+
+    /// <summary>Whether a sound of that clip is playing here.</summary>
+    public static bool Playing(string clip) => Named("Sound").Any(s => s.GetComponent<AudioSource>().clip.name == clip);
+
+    public static bool State(DBGameManager.EGameState state) => DBGameManager.instance.CurrentGameState == state;
+
     /// <summary>Creates a room as Ann and returns its code.</summary>
     public static string CreateRoom()
     {
         Do("type NameField Ann", "click CreateRoom");
-        Until(() => DBGameManager.instance.CurrentGameState == DBGameManager.EGameState.Lobby);
+        Until(() => State(DBGameManager.EGameState.Lobby) && DBGameManager.instance.LocalCharacter);
         return PhotonNetwork.CurrentRoom.Name;
     }
 
