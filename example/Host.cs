@@ -270,12 +270,12 @@ public static class Host
     }
 
     /// <summary>
-    /// The slot takes barrels through its trigger; the pump, a platform 2.5 high that a dwarf can
-    /// jump onto, travels down onto its base one unit below.
+    /// Clear of the spawn areas. The slot takes barrels through its trigger; the pump, a platform
+    /// 2.5 high that a dwarf can jump onto, travels down onto its base one unit below.
     /// </summary>
     static void Machine(Transform level)
     {
-        var machine = Make("BarrelMachine", level, 0, 0, 12);
+        var machine = Make("BarrelMachine", level, 0, 0, 15);
         Add<DBBarrelPipe>(machine);
         var pump = Make("Pump", machine.transform, 4, 2);
         Box(pump, new Vector3(3, 1, 3));

@@ -157,6 +157,7 @@ public class DBLevelController : MonoBehaviourPun
             var e = SpawnObjectInArea(s, "Barrel");
             e.GetComponent<DBBarrel>().SetBarrelType(EBarrelType.Banana);
             CurrentBarrels.Add(e.GetComponent<DBBarrel>());
+            e.GetComponent<DBBarrel>().OnBarrelDestred += DBLevelController_OnBarrelDestred;
             BananaBarrelLeft++;
 
             photonView.RPC("SyncBarrelCount", RpcTarget.All, 0, BananaBarrelLeft, -1);
@@ -167,6 +168,7 @@ public class DBLevelController : MonoBehaviourPun
             var e = SpawnObjectInArea(s, "Barrel");
             e.GetComponent<DBBarrel>().SetBarrelType(EBarrelType.Apple);
             CurrentBarrels.Add(e.GetComponent<DBBarrel>());
+            e.GetComponent<DBBarrel>().OnBarrelDestred += DBLevelController_OnBarrelDestred;
             AppleBarrelLeft++;
 
             photonView.RPC("SyncBarrelCount", RpcTarget.All, 1, AppleBarrelLeft, -1);
@@ -177,6 +179,7 @@ public class DBLevelController : MonoBehaviourPun
             var e = SpawnObjectInArea(s, "Barrel");
             e.GetComponent<DBBarrel>().SetBarrelType(EBarrelType.Cherry);
             CurrentBarrels.Add(e.GetComponent<DBBarrel>());
+            e.GetComponent<DBBarrel>().OnBarrelDestred += DBLevelController_OnBarrelDestred;
             CherryBarrelLeft++;
 
             photonView.RPC("SyncBarrelCount", RpcTarget.All, 2, CherryBarrelLeft, -1);

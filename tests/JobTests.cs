@@ -169,3 +169,103 @@ public class MatchTests
         Play.Until(() => DBGameManager.instance.LocalCharacter.grounded && dwarf.position.y < 0.01f);
     }
 }
+
+public class BarrelTests
+{
+    [Fact]
+    public void Job08_GrabAndThrowForward()
+    {
+        Play.Match(4);
+        var barrel = Play.Barrels(EBarrelType.Apple)[0];
+        Play.Grab(barrel);
+        Play.Do("wait 0.5");
+        Assert.False(barrel.GetComponent<cakeslice.Outline>().enabled);
+        Assert.True((barrel.transform.position - Play.Me.Slot.transform.position).magnitude < 0.1f);
+        Play.Do("key F 2", "wait 0.05");
+        Assert.Null(Play.Me.Slot.ObjectInHand);
+        Assert.InRange(barrel.GetComponent<Rigidbody>().velocity.z, 19.5f, 20.5f);
+        Assert.True(Play.Playing("Throw"));
+    }
+
+    [Fact]
+    public void Holding_HalvesTurningAndBlocksTheDoubleJump()
+    {
+        Play.Match(4);
+        Play.Grab(Play.Barrels(EBarrelType.Cherry)[0]);
+        Play.Do("key D");
+        Assert.InRange(Play.Me.transform.forward.x, 0.08f, 0.095f);
+        Play.Do("key Space", "wait 0.3", "key Space", "wait 0.1");
+        Assert.False(Play.Playing("Fart"));
+    }
+
+    [Fact]
+    public void Job09_AThrownBarrelStunsTheOtherDwarf()
+    {
+        using var bob = Play.Bob();
+        Play.Do("key Space");
+        Play.Until(() => Play.State(DBGameManager.EGameState.MainGame), 12);
+        var bobs = Play.Named("PlayerCharacter(Clone)").Single(g => !g.GetComponent<PhotonView>().IsMine);
+        Play.Do("wait 5");
+        Play.Grab(Play.Barrels(EBarrelType.Apple)[0]);
+        Play.Place(bobs.transform.position - new Vector3(0, 0, 6));
+        Play.Do("wait 0.5", "key F 2");
+        var anim = bobs.GetComponent<Animator>();
+        Play.Until(() => anim.GetBool("Stun"));
+        Assert.True(Play.Playing("Hit"));
+        Assert.Single(Play.Named("HitParticle(Clone)"));
+        float stunned = Time.time;
+        Play.Until(() => anim.GetBool("GetUp"));
+        Assert.True(Time.time - stunned > 3.5f);
+    }
+
+    [Fact]
+    public void Job10_ACrushedBarrelCountsForItsLastHolder()
+    {
+        Play.Match(8);
+        Play.Deliver(Play.Barrels(EBarrelType.Banana)[0]);
+        Assert.Empty(Play.Barrels(EBarrelType.Banana));
+        Assert.True(Play.Playing("Gain"));
+        Assert.True(GameObject.Find("PumpPiston").GetComponent<Animator>().GetBool("PlayAnim"));
+        Assert.Single(Play.Named("DestroyParticle(Clone)"));
+        var screen = Host.Show();
+        Assert.Contains("BananaTotalCount: 0", screen);
+        Assert.Contains("BananaPlayerCount: 1", screen);
+        Assert.Contains("ApplePlayerCount: 2", screen);
+    }
+
+    [Fact]
+    public void Job11_TheDwarfWithEveryCountAtZeroWins()
+    {
+        Play.Match(8, 1);
+        foreach (var fruit in new[] { EBarrelType.Apple, EBarrelType.Banana, EBarrelType.Cherry })
+        {
+            Play.Until(() => Play.Barrels(fruit).Length > 0, 31);
+            Play.Deliver(Play.Barrels(fruit)[0]);
+        }
+        Assert.True(Play.State(DBGameManager.EGameState.PostGame));
+        Assert.True(Play.Playing("Win"));
+        Assert.True((DBCamera.instance.transform.position - Play.Me.transform.position - DBCamera.instance.CloseUpOffset).magnitude < 0.01f);
+        float won = Time.time;
+        Play.Until(() => Play.State(DBGameManager.EGameState.Connected), 12);
+        Assert.True(Time.time - won > 10);
+        Assert.Contains("NameField: Ann\n", Host.Show());
+    }
+
+    [Fact]
+    public void Job12_AnEmptyFruitIsAnnouncedAndRefilled()
+    {
+        Play.Match(8);
+        var label = GameObject.Find("MoreBarrelsLabel").GetComponent<UnityEngine.UI.Text>();
+        Play.Deliver(Play.Barrels(EBarrelType.Cherry)[0]);
+        Play.Do("wait 0.1");
+        Assert.Equal(1, label.color.a);
+        Play.Do("wait 1.4");
+        Assert.InRange(label.color.a, 0.4f, 0.6f);
+        Play.Do("wait 0.6");
+        Assert.InRange(label.color.a, -0.05f, 0.01f);
+        Play.Until(() => Play.Barrels(EBarrelType.Cherry).Length == 1, 30);
+        Assert.Contains("CherryTotalCount: 1", Host.Show());
+        Play.Deliver(Play.Barrels(EBarrelType.Cherry)[0]);
+        Assert.Contains("CherryPlayerCount: 0", Host.Show());
+    }
+}

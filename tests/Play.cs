@@ -62,9 +62,9 @@ public static class Play
     }
 
     /// <summary>Runs frames until the condition holds; fails after that many seconds of game time.</summary>
-    public static void Until(Func<bool> condition, float seconds = 5)
+    public static void Until(Func<bool> condition, float seconds = 5, [System.Runtime.CompilerServices.CallerLineNumber] int line = 0)
     {
-        for (float end = Time.time + seconds; !condition(); Tick()) Assert.True(Time.time < end, "timed out");
+        for (float end = Time.time + seconds; !condition(); Tick()) Assert.True(Time.time < end, "timed out at line " + line + "\n" + Host.Show());
     }
 
     static void Tick()
@@ -98,6 +98,57 @@ public static class Play
         var bob = new Player("type NameField Bob", "click JoinRandom");
         Until(() => PhotonNetwork.CurrentRoom.PlayerCount == 2 && Named("PlayerCharacter(Clone)").Length == 2, 20);
         return bob;
+    }
+
+    /// <summary>Starts a match alone: Ann creates a room and presses Space.</summary>
+    public static void Match(float speed, int barrelsPerFruit = 2)
+    {
+        Start(speed);
+        DBGameManager.instance.BarrelsPerFruit = barrelsPerFruit;
+        CreateRoom();
+        Do("key Space");
+        Until(() => State(DBGameManager.EGameState.MainGame), 12);
+        Until(() => Named("Barrel(Clone)").All(b => b.GetComponentInChildren<MeshRenderer>()));
+    }
+
+    public static DBPlayerControler Me => DBGameManager.instance.LocalCharacter;
+
+    public static GameObject[] Barrels(EBarrelType fruit) =>
+        Named("Barrel(Clone)").Where(b => b.GetComponentInChildren<MeshRenderer>() && b.GetComponent<DBBarrel>().CurrentBarrelType == fruit).ToArray();
+
+    /// <summary>Puts the dwarf there at rest, facing forward.</summary>
+    public static void Place(Vector3 position)
+    {
+        Me.transform.position = position;
+        Me.transform.rotation = Quaternion.identity;
+        Me.GetComponent<Rigidbody>().velocity = Vector3.zero;
+    }
+
+    /// <summary>The object is put down in front of the dwarf, which grabs it with F.</summary>
+    public static void Grab(GameObject target)
+    {
+        target.transform.position = Me.transform.position + Me.transform.forward * 1.2f;
+        Until(() => target.GetComponent<cakeslice.Outline>().enabled);
+        Do("key F");
+        Until(() => Me.Slot.ObjectInHand == target.GetComponent<DBInteractiveObject>());
+    }
+
+    /// <summary>The dwarf carries the barrel into the machine's slot, then jumps on the pump until it is crushed.</summary>
+    public static void Deliver(GameObject barrel)
+    {
+        Place(new Vector3(0, 0, -12));
+        Grab(barrel);
+        Place(new Vector3(0, 0, 13.5f));
+        Until(() => barrel.GetComponent<DBInteractiveObject>().Locked);
+        Place(new Vector3(4, 2.5f, 15));
+        for (int jumps = 0; barrel && jumps < 10; jumps++)
+        {
+            Do("key Space");
+            float landed = Time.time + 2;
+            Until(() => !barrel || Time.time > landed);
+            if (barrel) Do("key D 0.3");
+        }
+        Assert.False(barrel);
     }
 
     /// <summary>The example program run by a player, with commands on its standard input.</summary>
