@@ -176,6 +176,7 @@ public class BarrelTests
     public void Job08_GrabAndThrowForward()
     {
         Play.Match(4);
+        Play.Me.transform.rotation = Quaternion.Euler(0, 90, 0);
         var barrel = Play.Barrels(EBarrelType.Apple)[0];
         Play.Grab(barrel);
         Play.Do("wait 0.5");
@@ -183,7 +184,7 @@ public class BarrelTests
         Assert.True((barrel.transform.position - Play.Me.Slot.transform.position).magnitude < 0.1f);
         Play.Do("key F 2", "wait 0.05");
         Assert.Null(Play.Me.Slot.ObjectInHand);
-        Assert.InRange(barrel.GetComponent<Rigidbody>().velocity.z, 19.5f, 20.5f);
+        Assert.InRange(barrel.GetComponent<Rigidbody>().velocity.x, 19.5f, 20.5f);
         Assert.True(Play.Playing("Throw"));
     }
 
@@ -267,5 +268,61 @@ public class BarrelTests
         Assert.Contains("CherryTotalCount: 1", Host.Show());
         Play.Deliver(Play.Barrels(EBarrelType.Cherry)[0]);
         Assert.Contains("CherryPlayerCount: 0", Host.Show());
+    }
+}
+
+public class HelperTests
+{
+    [Fact]
+    public void Job14_ChannelSelectorsAppIdWarningAndChatSettings()
+    {
+        Play.Start(4);
+        var screen = Host.Show();
+        Assert.Contains("ChannelGeneralText: General", screen);
+        Assert.Contains("ChannelTeamText: Team", screen);
+        Assert.Contains("Description: <Color=Red>WARNING:</Color>", screen);
+        Play.Do("click ChannelTeam");
+        Assert.Contains("ChatPanel: Team", Host.Show());
+        var settings = PhotonNetwork.PhotonServerSettings.AppSettings;
+        settings.AppIdChat = "chat";
+        try
+        {
+            Play.Do("wait 0.02");
+            Assert.Contains("Description: \n", Host.Show());
+        }
+        finally
+        {
+            settings.AppIdChat = "";
+        }
+        var chat = new Photon.Realtime.AppSettings { AppIdChat = "chat", FixedRegion = "eu", Server = "", Port = 70000 }.GetChatSettings();
+        Assert.Equal(("chat", "eu", null, (ushort)4464), (chat.AppIdChat, chat.FixedRegion, chat.Server, chat.Port));
+        chat = new Photon.Realtime.AppSettings { FixedRegion = "", Server = "host", Port = 5055 }.GetChatSettings();
+        Assert.Equal((null, "host", (ushort)5055), (chat.FixedRegion, chat.Server, chat.Port));
+    }
+
+    [Fact]
+    public void Job15_SpinnerAndBarrelFacePulse()
+    {
+        Play.Start(4);
+        var spinner = GameObject.Find("LoadingImage").transform;
+        var up = spinner.rotation * Vector3.up;
+        Play.Do("wait 1");
+        Assert.InRange(System.MathF.Acos(Vector3.Dot(up, spinner.rotation * Vector3.up)) * Mathf.Rad2Deg, 99f, 101f);
+        Play.CreateRoom();
+        var face = PhotonNetwork.Instantiate("Barrel", Vector3.zero, Quaternion.identity).GetComponentInChildren<DBBarrelDwarfFaceAnim>();
+        face.Animate = true;
+        float eyes = 1, mouth = 1, end = Time.time + 1;
+        Play.Until(() =>
+        {
+            eyes = Mathf.Max(eyes, face.BoneEyes.localScale.x);
+            mouth = Mathf.Max(mouth, face.BoneMouth.localScale.y);
+            Assert.True(face.BoneEyes.localScale.x <= 1.5f && face.BoneMouth.localScale.z <= 1.5f);
+            return Time.time > end;
+        });
+        Assert.True(eyes > 1.35f && mouth > 1.35f);
+        face.Animate = false;
+        Play.Do("wait 1");
+        Assert.InRange(face.BoneEyes.localScale.x, 1, 1.01f);
+        Assert.InRange(face.BoneMouth.localScale.y, 1, 1.01f);
     }
 }

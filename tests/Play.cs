@@ -127,20 +127,23 @@ public static class Play
     /// <summary>The object is put down in front of the dwarf, which grabs it with F.</summary>
     public static void Grab(GameObject target)
     {
-        target.transform.position = Me.transform.position + Me.transform.forward * 1.2f;
+        target.transform.position = Me.transform.position + Me.transform.forward * 1.5f;
         Until(() => target.GetComponent<cakeslice.Outline>().enabled);
         Do("key F");
         Until(() => Me.Slot.ObjectInHand == target.GetComponent<DBInteractiveObject>());
     }
 
-    /// <summary>The dwarf carries the barrel into the machine's slot, then jumps on the pump until it is crushed.</summary>
+    /// <summary>
+    /// The dwarf carries the barrel into the machine's slot, then jumps on the pump until it is
+    /// crushed, turning after each landing so that it swings about the pump's middle.
+    /// </summary>
     public static void Deliver(GameObject barrel)
     {
         Place(new Vector3(0, 0, -12));
         Grab(barrel);
         Place(new Vector3(0, 0, 13.5f));
         Until(() => barrel.GetComponent<DBInteractiveObject>().Locked);
-        Place(new Vector3(4, 2.5f, 15));
+        Place(new Vector3(4, 2.5f, 14.3f));
         for (int jumps = 0; barrel && jumps < 10; jumps++)
         {
             Do("key Space");

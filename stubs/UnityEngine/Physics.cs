@@ -37,13 +37,13 @@ namespace UnityEngine
         public bool isTrigger;
     }
 
-    /// <summary>Axis-aligned: the transform's rotation and scale are ignored.</summary>
+    /// <summary>Axis-aligned: the center turns with the transform, the box itself doesn't; scale is ignored.</summary>
     public class BoxCollider : Collider
     {
         public Vector3 center;
         public Vector3 size = Vector3.one;
-        internal Vector3 Min => transform.position + center - size / 2;
-        internal Vector3 Max => transform.position + center + size / 2;
+        internal Vector3 Min => transform.position + transform.rotation * center - size / 2;
+        internal Vector3 Max => transform.position + transform.rotation * center + size / 2;
     }
 
     public class Collision
