@@ -256,11 +256,16 @@ public static class Host
         Add<DBCamera>(Make("Main Camera", null, 0, 10, -8));
     }
 
-    /// <summary>A floor 40 x 40 with its start positions in a row.</summary>
+    /// <summary>A walled floor 40 x 40 with its start positions in a row.</summary>
     static DBLevelController Level(string name, float x, int starts)
     {
         var root = Make(name, null, x);
         Box(Make("Ground", root.transform, 0, -0.5f), new Vector3(40, 1, 40));
+        foreach (var side in new[] { -20.5f, 20.5f })
+        {
+            Box(Make("Wall", root.transform, side, 2.5f), new Vector3(1, 5, 42));
+            Box(Make("Wall", root.transform, 0, 2.5f, side), new Vector3(42, 5, 1));
+        }
         return Add<DBLevelController>(root, new
         {
             startPositions = Enumerable.Range(0, starts).Select(i => Make("Start" + i, root.transform, -9 + 2 * i, 0, -5).transform).ToArray(),
