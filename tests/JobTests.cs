@@ -49,7 +49,7 @@ public class MultiplayerTests
         using var bob = Play.Bob();
         var screen = bob.Show();
         Assert.Contains("PlayerNum: 2/10", screen);
-        Assert.Equal(2, screen.Split("PlayerCharacter(Clone)").Length - 1);
+        Assert.Equal(2, Play.Count(screen, "PlayerCharacter(Clone)"));
         Assert.Contains("CoopText:", screen);
         Assert.DoesNotContain("ButtonStart:", screen);
         Assert.Contains("PlayerNum: 2/10", Host.Show());

@@ -32,8 +32,7 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() => FindObjectsOfType<T>().FirstOrDefault();
 
-        public static T[] FindObjectsOfType<T>() =>
-            Engine.Objects.Where(g => g.activeInHierarchy).SelectMany(g => g.Components.OfType<T>()).ToArray();
+        public static T[] FindObjectsOfType<T>() => Engine.Live<T>().ToArray();
 
         /// <summary>
         /// Copies the object and its children; references inside the copied hierarchy point at the
@@ -250,12 +249,7 @@ namespace UnityEngine
                 done = true;
                 return;
             }
-            resumeAt = Time.time + routine.Current switch
-            {
-                WaitForSeconds w => w.seconds,
-                WaitForSecondsRealtime w => w.seconds,
-                _ => 0
-            };
+            resumeAt = Time.time + (routine.Current is WaitForSeconds w ? w.seconds : 0);
         }
     }
 
@@ -266,9 +260,8 @@ namespace UnityEngine
     }
 
     /// <summary>The stand-in's clock has no time scale, so this waits as WaitForSeconds does.</summary>
-    public class WaitForSecondsRealtime
+    public class WaitForSecondsRealtime : WaitForSeconds
     {
-        internal readonly float seconds;
-        public WaitForSecondsRealtime(float seconds) => this.seconds = seconds;
+        public WaitForSecondsRealtime(float seconds) : base(seconds) { }
     }
 }

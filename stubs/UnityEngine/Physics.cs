@@ -138,13 +138,14 @@ namespace UnityEngine
                 body.force = Vector3.zero;
             }
             var colliders = Engine.Live<BoxCollider>().ToList();
+            var bodies = colliders.Select(c => c.GetComponentInParent<Rigidbody>()).ToList();
             var now = new HashSet<(BoxCollider, BoxCollider)>();
             for (int i = 0; i < colliders.Count; i++)
             {
                 for (int j = i + 1; j < colliders.Count; j++)
                 {
                     BoxCollider a = colliders[i], b = colliders[j];
-                    Rigidbody ra = a.GetComponentInParent<Rigidbody>(), rb = b.GetComponentInParent<Rigidbody>();
+                    Rigidbody ra = bodies[i], rb = bodies[j];
                     if (ra == rb || !a || !b || !Overlap(a, b)) continue;
                     bool first = now.Add((a, b)) && !touching.Contains((a, b));
                     if (a.isTrigger || b.isTrigger)
