@@ -337,8 +337,19 @@ public class DBGameManager : MonoBehaviourPunCallbacks
     public override void OnRoomListUpdate(List<RoomInfo> roomList)
     {
         base.OnRoomListUpdate(roomList);
-        // Cached for JoinExistingRoom.
-        Rooms = roomList;
+        // Cached for JoinExistingRoom. Each update holds only the rooms that changed.
+        if (Rooms == null)
+        {
+            Rooms = new List<RoomInfo>();
+        }
+        foreach (RoomInfo r in roomList)
+        {
+            Rooms.RemoveAll(x => x.Name == r.Name);
+            if (!r.RemovedFromList)
+            {
+                Rooms.Add(r);
+            }
+        }
     }
 
     public delegate void ChangeGameState(EGameState state);
@@ -380,7 +391,7 @@ public class DBGameManager : MonoBehaviourPunCallbacks
 
     /// <summary>
     /// Only the master calls this. It flips the flag locally and sends the new value to the other
-    /// clients.
+    /// clients, buffered so that players who join later also receive it.
     /// </summary>
     internal void ToggleTeamGame()
     {
@@ -388,7 +399,7 @@ public class DBGameManager : MonoBehaviourPunCallbacks
 
         LobbyUI.TeamMarker.text = IsTeamGame ? "X" : "";
 
-        this.photonView.RPC("SyncTeamGame", RpcTarget.Others, new object[] { IsTeamGame });
+        this.photonView.RPC("SyncTeamGame", RpcTarget.OthersBuffered, new object[] { IsTeamGame });
     }
 
     public void SetLocalCharacter(DBPlayerControler _Char)
@@ -412,11 +423,15 @@ public class DBGameManager : MonoBehaviourPunCallbacks
         LobbyUI.TeamMarker.text = IsTeamGame ? "X" : "";
     }
     /// <summary>
-    /// Any departure ends the session for everyone left. They disconnect, flag the error and go
-    /// back to the menu after 5 seconds.
+    /// Any departure before a win ends the session for everyone left. They disconnect, flag the
+    /// error and go back to the menu after 5 seconds. After a win each client leaves on its own.
     /// </summary>
     public override void OnPlayerLeftRoom(Player otherPlayer)
     {
+        if (CurrentGameState == EGameState.PostGame)
+        {
+            return;
+        }
         WriteMessage("Player Left T_____T");
         ConnectionError = true;
         PhotonNetwork.Disconnect();

@@ -140,7 +140,8 @@ public class DBInteractiveObject : MonoBehaviourPun
         Coll.isTrigger = false;
     }
     /// <summary>
-    /// Sync stays off here. On non-master clients only the next collision turns it back on.
+    /// The master turns sync back on after 0.2 s. On non-master clients only the next collision
+    /// turns it back on.
     /// </summary>
     private IEnumerator EnableSync()
     {
@@ -149,7 +150,11 @@ public class DBInteractiveObject : MonoBehaviourPun
         RB.constraints = RigidbodyConstraints.None;
         // Stop Control to avoid conflicts
         yield return new WaitForSecondsRealtime(0.2f);
-        
+        if (PhotonNetwork.IsMasterClient)
+        {
+            SyncTransform.enabled = true;
+            SyncRBTransform.enabled = true;
+        }
     }
     public void OnCollisionEnter(Collision collision)
     {

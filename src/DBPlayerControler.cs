@@ -38,7 +38,7 @@ public class DBPlayerControler : MonoBehaviour
         if (!Character.photonView.IsMine)
         {
             //If its other cone (not yours) delete self and grab aria
-            GrabArea.enabled = false;
+            Destroy(GrabArea);
             Destroy(this);
         }
         else

@@ -64,6 +64,8 @@ public class MultiplayerTests
         Assert.Contains("RoomCode: Wrong Code", bob.Show());
         bob.Say("type RoomCode", "click JoinExistingRoom");
         Assert.Contains("RoomCode: Wrong Code", bob.Show());
+        using var carl = new Play.Player("click CreateRoom", "wait 2");
+        Assert.Contains("PlayerNum: 1/10", carl.Show());
         bob.Say("type RoomCode " + code.ToLowerInvariant(), "click JoinExistingRoom", "wait 1");
         Assert.Contains("PlayerNum: 2/10", bob.Show());
         Assert.Contains("PlayerNum: 2/10", Host.Show());
@@ -76,6 +78,8 @@ public class MultiplayerTests
         Play.Do("key F1", "wait 0.5");
         Assert.Contains("TeamMarker: X", Host.Show());
         Assert.Contains("TeamMarker: X", bob.Show());
+        using var carl = new Play.Player("click JoinRandom", "wait 2");
+        Assert.Contains("TeamMarker: X", carl.Show());
         Play.Do("key F1", "wait 0.5");
         Assert.Contains("TeamMarker: \n", Host.Show());
         Assert.Contains("TeamMarker: \n", bob.Show());
@@ -93,6 +97,23 @@ public class MultiplayerTests
         Assert.True(Time.time - left > 5);
         Assert.Contains("PanelError: A player left the game", Host.Show());
         Assert.Equal(DBGameManager.EGameState.Connected, DBGameManager.instance.CurrentGameState);
+    }
+
+    [Fact]
+    public void Job11_AfterAWinNobodyShowsTheErrorPanel()
+    {
+        using var bob = Play.Bob();
+        Play.Do("key Space");
+        Play.Until(() => Play.State(DBGameManager.EGameState.MainGame), 12);
+        foreach (var fruit in new[] { EBarrelType.Apple, EBarrelType.Banana, EBarrelType.Cherry, EBarrelType.Apple, EBarrelType.Banana, EBarrelType.Cherry })
+        {
+            Play.Me.Character.SpendBarrel(fruit);
+        }
+        Play.Until(() => Play.State(DBGameManager.EGameState.Connected), 12);
+        string screen = "";
+        Play.Until(() => (screen = bob.Show()).Contains("NameField: Bob\n"), 10);
+        Assert.DoesNotContain("PanelError", screen);
+        Assert.DoesNotContain("PanelError", Host.Show());
     }
 }
 
@@ -207,7 +228,11 @@ public class BarrelTests
         Play.Until(() => Play.State(DBGameManager.EGameState.MainGame), 12);
         var bobs = Play.Named("PlayerCharacter(Clone)").Single(g => !g.GetComponent<PhotonView>().IsMine);
         Play.Do("wait 5");
-        Play.Grab(Play.Barrels(EBarrelType.Apple)[0]);
+        var barrel = Play.Barrels(EBarrelType.Apple)[0];
+        barrel.transform.position = bobs.transform.position + bobs.transform.forward * 1.5f;
+        Play.Do("wait 0.5");
+        Assert.False(barrel.GetComponent<cakeslice.Outline>().enabled);
+        Play.Grab(barrel);
         Play.Place(bobs.transform.position - new Vector3(0, 0, 6));
         Play.Do("wait 0.5", "key F 2");
         var anim = bobs.GetComponent<Animator>();
@@ -217,6 +242,9 @@ public class BarrelTests
         float stunned = Time.time;
         Play.Until(() => anim.GetBool("GetUp"));
         Assert.True(Time.time - stunned > 3.5f);
+        barrel.transform.position += new Vector3(-3, 0, 0);
+        Play.Do("wait 1");
+        Assert.Contains("Barrel(Clone) " + barrel.transform.position, bob.Show());
     }
 
     [Fact]

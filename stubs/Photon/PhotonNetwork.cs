@@ -142,6 +142,7 @@ namespace Photon.Pun
             if (target == RpcTarget.All || target == RpcTarget.Others) SendEvent(Target.Others, false, 0, data);
             if (target == RpcTarget.MasterClient && !IsMasterClient) SendEvent(Target.Master, false, 0, data);
             if (target == RpcTarget.AllBufferedViaServer) SendEvent(Target.All, true, view.ViewID, data);
+            if (target == RpcTarget.OthersBuffered) SendEvent(Target.Others, true, view.ViewID, data);
         }
 
         static void Invoke(PhotonView view, string method, object[] args)
@@ -170,7 +171,7 @@ namespace Photon.Pun
             }
         }
 
-        /// <summary>Each owned view's observed components write their values, one list a component.</summary>
+        /// <summary>Each owned view's observed components write their values, one list a component; a disabled one writes none.</summary>
         static void Serialize()
         {
             var data = new List<object> { SerializeEvent };
@@ -182,14 +183,14 @@ namespace Photon.Pun
                 data.Add(observed.Select(o =>
                 {
                     var stream = new PhotonStream(true);
-                    Engine.Run(() => o.OnPhotonSerializeView(stream, default));
+                    if (!(o is Behaviour b) || b.enabled) Engine.Run(() => o.OnPhotonSerializeView(stream, default));
                     return (object)stream.ToArray();
                 }).ToArray());
             }
             if (data.Count > 1) SendEvent(Target.Others, false, 0, data.ToArray());
         }
 
-        /// <summary>A disabled component applies nothing.</summary>
+        /// <summary>A disabled component applies nothing, nor does an empty list.</summary>
         static void Deserialize(PhotonView view, object[] values)
         {
             var observed = view.GetComponents<IPunObservable>();
@@ -197,7 +198,7 @@ namespace Photon.Pun
             {
                 var stream = new PhotonStream(false, (object[])values[i]);
                 var o = observed[i];
-                if (!(o is Behaviour b) || b.enabled) Engine.Run(() => o.OnPhotonSerializeView(stream, default));
+                if ((!(o is Behaviour b) || b.enabled) && ((object[])values[i]).Length > 0) Engine.Run(() => o.OnPhotonSerializeView(stream, default));
             }
         }
 
@@ -285,7 +286,7 @@ namespace Photon.Pun
             switch ((Op)r.ReadByte())
             {
                 case Op.RoomList:
-                    var rooms = Enumerable.Range(0, r.ReadInt32()).Select(_ => new RoomInfo(r.ReadString(), r.ReadInt32(), r.ReadInt32())).ToList();
+                    var rooms = Enumerable.Range(0, r.ReadInt32()).Select(_ => new RoomInfo(r.ReadString(), r.ReadInt32(), r.ReadInt32(), r.ReadBoolean())).ToList();
                     return () => Callbacks(c => c.OnRoomListUpdate(rooms));
                 case Op.Joined:
                     var room = new Room(r.ReadString(), r.ReadInt32(), r.ReadBoolean());

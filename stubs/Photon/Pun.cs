@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace Photon.Pun
 {
-    public enum RpcTarget { All, Others, MasterClient, AllBufferedViaServer }
+    public enum RpcTarget { All, Others, MasterClient, AllBufferedViaServer, OthersBuffered }
 
     [AttributeUsage(AttributeTargets.Method)]
     public class PunRPC : Attribute { }

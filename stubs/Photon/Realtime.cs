@@ -48,12 +48,14 @@ namespace Photon.Realtime
         public string Name { get; }
         public virtual int PlayerCount { get; }
         public int MaxPlayers { get; }
+        public bool RemovedFromList { get; }
 
-        internal RoomInfo(string name, int playerCount, int maxPlayers)
+        internal RoomInfo(string name, int playerCount, int maxPlayers, bool removedFromList = false)
         {
             Name = name;
             PlayerCount = playerCount;
             MaxPlayers = maxPlayers;
+            RemovedFromList = removedFromList;
         }
     }
 

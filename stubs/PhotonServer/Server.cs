@@ -67,7 +67,7 @@ namespace PhotonServer
             lock (gate)
             {
                 clients.Add(c);
-                SendList(c);
+                SendList(c, rooms);
             }
             try
             {
@@ -86,8 +86,11 @@ namespace PhotonServer
                             bool open = r.ReadBoolean();
                             lock (gate)
                             {
-                                if (c.Room != null) c.Room.Open = open;
-                                ListChanged();
+                                if (c.Room != null)
+                                {
+                                    c.Room.Open = open;
+                                    ListChanged(c.Room);
+                                }
                             }
                             break;
                         case Op.Event:
@@ -141,7 +144,7 @@ namespace PhotonServer
                 room.Players.ForEach(p => w.Write(p.Actor));
             });
             foreach (var e in room.Buffer) SendEvent(c, e.Sender, e.Body);
-            ListChanged();
+            ListChanged(room);
         }
 
         void Relay(Client c, byte target, bool buffered, int key, byte[] body)
@@ -174,22 +177,25 @@ namespace PhotonServer
                     w.Write(room.Master);
                 });
             }
-            ListChanged();
+            ListChanged(room);
         }
 
-        void ListChanged()
+        /// <summary>As Photon's lobby does, those outside a room hear of the one room that changed.</summary>
+        void ListChanged(Room room)
         {
-            foreach (var c in clients.Where(c => c.Room == null).ToList()) SendList(c);
+            foreach (var c in clients.Where(c => c.Room == null).ToList()) SendList(c, new List<Room> { room });
         }
 
-        void SendList(Client c) => Send(c, Op.RoomList, w =>
+        /// <summary>A room no longer in the list goes out marked as removed.</summary>
+        void SendList(Client c, List<Room> list) => Send(c, Op.RoomList, w =>
         {
-            w.Write(rooms.Count);
-            foreach (var r in rooms)
+            w.Write(list.Count);
+            foreach (var r in list)
             {
                 w.Write(r.Name);
                 w.Write(r.Players.Count);
                 w.Write(r.Max);
+                w.Write(!rooms.Contains(r));
             }
         });
 
