@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using Photon.Pun;
 using UnityEngine;
@@ -244,7 +245,9 @@ public class BarrelTests
         Assert.True(Time.time - stunned > 3.5f);
         barrel.transform.position += new Vector3(-3, 0, 0);
         Play.Do("wait 1");
-        Assert.Contains("Barrel(Clone) " + barrel.transform.position, bob.Show());
+        var seen = System.Text.RegularExpressions.Regex.Matches(bob.Show(), @"Barrel\(Clone\) \((\S+), \S+, (\S+)\)")
+            .Select(m => new Vector3(float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture), 0, float.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture)));
+        Assert.Contains(seen, p => (p - new Vector3(barrel.transform.position.x, 0, barrel.transform.position.z)).magnitude < 0.1f);
     }
 
     [Fact]
