@@ -196,9 +196,10 @@ namespace Photon.Pun
             var observed = view.GetComponents<IPunObservable>();
             for (int i = 0; i < observed.Length && i < values.Length; i++)
             {
-                var stream = new PhotonStream(false, (object[])values[i]);
+                var list = (object[])values[i];
+                var stream = new PhotonStream(false, list);
                 var o = observed[i];
-                if ((!(o is Behaviour b) || b.enabled) && ((object[])values[i]).Length > 0) Engine.Run(() => o.OnPhotonSerializeView(stream, default));
+                if ((!(o is Behaviour b) || b.enabled) && list.Length > 0) Engine.Run(() => o.OnPhotonSerializeView(stream, default));
             }
         }
 
