@@ -4,7 +4,7 @@ using Photon.Pun;
 public class DBBarrel : MonoBehaviourPun
 {
     public delegate void BarrelDestroyed(DBBarrel barrel);
-    public event BarrelDestroyed OnBarrelDestred;
+    public event BarrelDestroyed OnBarrelDestroyed;
 
     [SerializeField]
     private GameObject EmblemBanana;
@@ -51,10 +51,10 @@ public class DBBarrel : MonoBehaviourPun
     /// </summary>
     public void BarrelDestroy()
     {
-        if(OnBarrelDestred != null)
+        if(OnBarrelDestroyed != null)
         {
 
-			OnBarrelDestred(this);
+			OnBarrelDestroyed(this);
         }
 
     }

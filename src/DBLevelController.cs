@@ -72,7 +72,7 @@ public class DBLevelController : MonoBehaviourPun
         {
             for (int i = 0; i < CurrentBarrels.Count; i++)
             {
-                CurrentBarrels[i].OnBarrelDestred += DBLevelController_OnBarrelDestred;
+                CurrentBarrels[i].OnBarrelDestroyed += DBLevelController_OnBarrelDestroyed;
             }
         }
 
@@ -84,7 +84,7 @@ public class DBLevelController : MonoBehaviourPun
         StartCoroutine(CheckBarrelsCorr());
     }
 
-    private void DBLevelController_OnBarrelDestred(DBBarrel barrel)
+    private void DBLevelController_OnBarrelDestroyed(DBBarrel barrel)
     {
         var PlayerThatDestroyed = barrel.GetComponent<DBInteractiveObject>().LastPlayerViewID;
         if (DBGameManager.instance.IsTeamGame)
@@ -157,7 +157,7 @@ public class DBLevelController : MonoBehaviourPun
             var e = SpawnObjectInArea(s, "Barrel");
             e.GetComponent<DBBarrel>().SetBarrelType(EBarrelType.Banana);
             CurrentBarrels.Add(e.GetComponent<DBBarrel>());
-            e.GetComponent<DBBarrel>().OnBarrelDestred += DBLevelController_OnBarrelDestred;
+            e.GetComponent<DBBarrel>().OnBarrelDestroyed += DBLevelController_OnBarrelDestroyed;
             BananaBarrelLeft++;
 
             photonView.RPC("SyncBarrelCount", RpcTarget.All, 0, BananaBarrelLeft, -1);
@@ -168,7 +168,7 @@ public class DBLevelController : MonoBehaviourPun
             var e = SpawnObjectInArea(s, "Barrel");
             e.GetComponent<DBBarrel>().SetBarrelType(EBarrelType.Apple);
             CurrentBarrels.Add(e.GetComponent<DBBarrel>());
-            e.GetComponent<DBBarrel>().OnBarrelDestred += DBLevelController_OnBarrelDestred;
+            e.GetComponent<DBBarrel>().OnBarrelDestroyed += DBLevelController_OnBarrelDestroyed;
             AppleBarrelLeft++;
 
             photonView.RPC("SyncBarrelCount", RpcTarget.All, 1, AppleBarrelLeft, -1);
@@ -179,7 +179,7 @@ public class DBLevelController : MonoBehaviourPun
             var e = SpawnObjectInArea(s, "Barrel");
             e.GetComponent<DBBarrel>().SetBarrelType(EBarrelType.Cherry);
             CurrentBarrels.Add(e.GetComponent<DBBarrel>());
-            e.GetComponent<DBBarrel>().OnBarrelDestred += DBLevelController_OnBarrelDestred;
+            e.GetComponent<DBBarrel>().OnBarrelDestroyed += DBLevelController_OnBarrelDestroyed;
             CherryBarrelLeft++;
 
             photonView.RPC("SyncBarrelCount", RpcTarget.All, 2, CherryBarrelLeft, -1);
