@@ -78,9 +78,9 @@ public class DBLevelController : MonoBehaviourPun
 
         // Type codes are 0 Banana, 1 Apple and 2 Cherry, matching the cast in SyncBarrelCount. A
         // view ID of -1 means a total update with no player credit.
-        photonView.RPC("SyncBarrelCount", RpcTarget.All, 1, AppleBarrelLeft, -1);
-        photonView.RPC("SyncBarrelCount", RpcTarget.All, 0, BananaBarrelLeft, -1);
-        photonView.RPC("SyncBarrelCount", RpcTarget.All, 2, CherryBarrelLeft, -1);
+        photonView.RPC("SyncBarrelCount", RpcTarget.All, (int)EBarrelType.Apple, AppleBarrelLeft, -1);
+        photonView.RPC("SyncBarrelCount", RpcTarget.All, (int)EBarrelType.Banana, BananaBarrelLeft, -1);
+        photonView.RPC("SyncBarrelCount", RpcTarget.All, (int)EBarrelType.Cherry, CherryBarrelLeft, -1);
         StartCoroutine(CheckBarrelsCorr());
     }
 
@@ -118,13 +118,13 @@ public class DBLevelController : MonoBehaviourPun
             switch (barrel.CurrentBarrelType)
             {
                 case EBarrelType.Banana:
-                    photonView.RPC("SyncBarrelCount", RpcTarget.All, 0, BananaBarrelLeft, PlayerThatDestroyed);
+                    photonView.RPC("SyncBarrelCount", RpcTarget.All, (int)EBarrelType.Banana, BananaBarrelLeft, PlayerThatDestroyed);
                     break;
                 case EBarrelType.Apple:
-                    photonView.RPC("SyncBarrelCount", RpcTarget.All, 1, AppleBarrelLeft, PlayerThatDestroyed);
+                    photonView.RPC("SyncBarrelCount", RpcTarget.All, (int)EBarrelType.Apple, AppleBarrelLeft, PlayerThatDestroyed);
                     break;
                 case EBarrelType.Cherry:
-                    photonView.RPC("SyncBarrelCount", RpcTarget.All, 2, CherryBarrelLeft, PlayerThatDestroyed);
+                    photonView.RPC("SyncBarrelCount", RpcTarget.All, (int)EBarrelType.Cherry, CherryBarrelLeft, PlayerThatDestroyed);
                     break;
             }
         }
@@ -135,15 +135,15 @@ public class DBLevelController : MonoBehaviourPun
         {
             case EBarrelType.Banana:
                 BananaBarrelLeft--;
-                photonView.RPC("SyncBarrelCount", RpcTarget.All, 0, BananaBarrelLeft, -1);
+                photonView.RPC("SyncBarrelCount", RpcTarget.All, (int)EBarrelType.Banana, BananaBarrelLeft, -1);
                 break;
             case EBarrelType.Apple:
                 AppleBarrelLeft--;
-                photonView.RPC("SyncBarrelCount", RpcTarget.All, 1, AppleBarrelLeft, -1);
+                photonView.RPC("SyncBarrelCount", RpcTarget.All, (int)EBarrelType.Apple, AppleBarrelLeft, -1);
                 break;
             case EBarrelType.Cherry:
                 CherryBarrelLeft--;
-                photonView.RPC("SyncBarrelCount", RpcTarget.All, 2, CherryBarrelLeft, -1);
+                photonView.RPC("SyncBarrelCount", RpcTarget.All, (int)EBarrelType.Cherry, CherryBarrelLeft, -1);
                 break;
         }
     }
@@ -160,7 +160,7 @@ public class DBLevelController : MonoBehaviourPun
             e.GetComponent<DBBarrel>().OnBarrelDestroyed += DBLevelController_OnBarrelDestroyed;
             BananaBarrelLeft++;
 
-            photonView.RPC("SyncBarrelCount", RpcTarget.All, 0, BananaBarrelLeft, -1);
+            photonView.RPC("SyncBarrelCount", RpcTarget.All, (int)EBarrelType.Banana, BananaBarrelLeft, -1);
         }
         if (AppleBarrelLeft == 0)
         {
@@ -171,7 +171,7 @@ public class DBLevelController : MonoBehaviourPun
             e.GetComponent<DBBarrel>().OnBarrelDestroyed += DBLevelController_OnBarrelDestroyed;
             AppleBarrelLeft++;
 
-            photonView.RPC("SyncBarrelCount", RpcTarget.All, 1, AppleBarrelLeft, -1);
+            photonView.RPC("SyncBarrelCount", RpcTarget.All, (int)EBarrelType.Apple, AppleBarrelLeft, -1);
         }
         if (CherryBarrelLeft == 0)
         {
@@ -182,7 +182,7 @@ public class DBLevelController : MonoBehaviourPun
             e.GetComponent<DBBarrel>().OnBarrelDestroyed += DBLevelController_OnBarrelDestroyed;
             CherryBarrelLeft++;
 
-            photonView.RPC("SyncBarrelCount", RpcTarget.All, 2, CherryBarrelLeft, -1);
+            photonView.RPC("SyncBarrelCount", RpcTarget.All, (int)EBarrelType.Cherry, CherryBarrelLeft, -1);
         }
     }
 
@@ -210,7 +210,7 @@ public class DBLevelController : MonoBehaviourPun
         {
             var Player = PhotonView.Find(PlayerViewID).GetComponent<DBPlayerCharacter>();
             
-            Player.SpendBarrel((EBarrelType)BarrelType);
+            Player.SpendBarrel(TBarrelType);
             if (Player == DBGameManager.instance.LocalCharacter.Character)
             {
                 // 3 stays only if the type matches no case.
@@ -227,12 +227,12 @@ public class DBLevelController : MonoBehaviourPun
                         BarrelCount = Player.CherryBarrels;
                         break;
                 }
-                MainGameUI.SetResourceValue((EBarrelType)BarrelType, BarrelCount, true);
+                MainGameUI.SetResourceValue(TBarrelType, BarrelCount, true);
             }
         }
         else
         {
-            MainGameUI.SetResourceValue((EBarrelType)BarrelType, Value, false);
+            MainGameUI.SetResourceValue(TBarrelType, Value, false);
             // A total of 0 triggers the announcement. The 30 s check refills it.
             if (Value == 0)
             {
