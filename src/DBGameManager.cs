@@ -233,7 +233,7 @@ public class DBGameManager : MonoBehaviourPunCallbacks
         // Picks a random lobby spawn point.
         int ItemIndex = Random.Range(0, LevelLobby.startPositions.Length);
 
-        GameObject PlayerCharacter = PhotonNetwork.Instantiate("PlayerCharacter", LevelLobby.startPositions[ItemIndex].position, Quaternion.identity, 0);
+        PhotonNetwork.Instantiate("PlayerCharacter", LevelLobby.startPositions[ItemIndex].position, Quaternion.identity, 0);
         LevelLobby.gameObject.SetActive(true);
         WriteMessage("Player joined " + PlayerName + "Player actor number" + PhotonNetwork.LocalPlayer.ActorNumber);
     }
@@ -262,8 +262,8 @@ public class DBGameManager : MonoBehaviourPunCallbacks
                 if (PhotonNetwork.IsMasterClient)
                 {
                     // Only the master client spawns the barrels and obstacles.
-                    Level5PPl.GetComponent<DBLevelController>().SpawnBarrels();
-                    Level5PPl.GetComponent<DBLevelController>().SpawnObstacle();
+                    Level5PPl.SpawnBarrels();
+                    Level5PPl.SpawnObstacle();
                 }
                     
 
@@ -435,7 +435,7 @@ public class DBGameManager : MonoBehaviourPunCallbacks
         WriteMessage("Player Left T_____T");
         ConnectionError = true;
         PhotonNetwork.Disconnect();
-        PanelError.gameObject.SetActive(true);
+        PanelError.SetActive(true);
         StartCoroutine(Restart());
     }
 
