@@ -73,12 +73,12 @@ public class DBInteractiveObject : MonoBehaviourPun
             Owner.SetObject(null);
         }
 
-        DBPlayerCharacterSlot Character = PhotonNetwork.GetPhotonView(ViewID).GetComponent<DBPlayerCharacterSlot>();
+        DBPlayerCharacterSlot Slot = PhotonNetwork.GetPhotonView(ViewID).GetComponent<DBPlayerCharacterSlot>();
 
         // Kinematic and trigger while carried, so the object neither falls nor pushes the carrier.
         RB.isKinematic = true;
         Coll.isTrigger = true;
-        Owner = Character;
+        Owner = Slot;
         // If i dont have control over the barrel stop syncing
         if (PhotonNetwork.IsMasterClient == false)
         {
@@ -87,11 +87,11 @@ public class DBInteractiveObject : MonoBehaviourPun
         }
 
         // A slot without a character leaves LastPlayerViewID unchanged.
-        if (Character.Character)
+        if (Slot.Character)
         {
-            LastPlayerViewID = Character.Character.photonView.ViewID;
+            LastPlayerViewID = Slot.Character.photonView.ViewID;
         }
-        Character.SetObject(this);
+        Slot.SetObject(this);
     }
 
     internal void Release(float Force)
@@ -194,7 +194,7 @@ public class DBInteractiveObject : MonoBehaviourPun
             var Character = collision.gameObject.GetComponent<DBPlayerCharacter>();
             if (Stunnable)
             {
-                if (collision.gameObject.GetComponent<DBPlayerCharacter>())
+                if (Character)
                 {
                     // A stun needs Stunnable and an impulse above 5 on a DBPlayerCharacter.
                     if (collision.impulse.magnitude > 5)
